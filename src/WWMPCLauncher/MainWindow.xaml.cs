@@ -90,7 +90,7 @@ namespace WWMPCLauncher
                 {
                     ErrorCode = (int)code,
                     ErrorText = MyExtension.Localize("TEXT_SYSTEM_LAUNCHER_ERROR_NOTICE01"),
-                    CustomerCenterUrl = MyExtension.Localize("TEXT_SYSTEM_LAUNCHER_CUSTOMER_SERVICE_URL ")
+                    CustomerCenterUrl = MyExtension.Localize("TEXT_SYSTEM_LAUNCHER_CUSTOMER_SERVICE_URL")
                 };
                 main.ShowDialog();
 
@@ -169,6 +169,7 @@ namespace WWMPCLauncher
                 _localClientVersion = new GWPCVersion();
 
                 LoadLauncherVersionData();
+                AutoLauncherCheckBox.IsChecked = _localLauncherVersionData.AutoLaunch;
 
                 LocalizationHandler.Instance.Load(LauncherLocalizationFileName);
 
@@ -444,6 +445,10 @@ namespace WWMPCLauncher
                 {
                     ShowNotice(MyExtension.Localize("TEXT_SYSTEM_LAUNCHER_START_TEXT"));
                     SetActionButtonState(ActionButtonState.Launch);
+                    if (_localLauncherVersionData.AutoLaunch)
+                    {
+                        LaunchClient();
+                    }
                     return;
                 }
 
