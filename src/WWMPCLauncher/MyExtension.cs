@@ -68,10 +68,14 @@ namespace WWMPCLauncher
 
         private static void Localize(DependencyObject element)
         {
-            // A TextBlock's text is only set when it is a key, so inlines such as links stay.
-            if (element is TextBlock textBlock && Localize(textBlock.Text) != textBlock.Text)
+            if (element is TextBlock textBlock)
             {
-                textBlock.Text = Localize(textBlock.Text);
+                // Only a key is replaced, so inlines such as links stay.
+                var text = Localize(textBlock.Text);
+                if (text != textBlock.Text)
+                {
+                    textBlock.Text = text;
+                }
             }
             else if (element is ContentControl control && control.Content is string content)
             {
