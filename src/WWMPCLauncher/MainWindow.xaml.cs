@@ -35,7 +35,7 @@ namespace WWMPCLauncher
                 lock (_jobs)
                 {
                     jobs = _jobs.Where(x => x.Next <= DateTime.UtcNow).ToList();
-                    _jobs.RemoveAll(x => !x.Repeat && x.Next <= DateTime.UtcNow);
+                    _jobs.RemoveAll(x => !x.Repeat && jobs.Contains(x));
                 }
 
                 jobs.ForEach(x =>
@@ -189,6 +189,7 @@ namespace WWMPCLauncher
             catch (Exception exception)
             {
                 Console.WriteLine(exception);
+                ErrorDialog(LauncherErrorCode.LauncherSettingNotFound);
             }
         }
 
@@ -398,7 +399,7 @@ namespace WWMPCLauncher
                 Console.WriteLine(exception);
             }
 
-            SetActionButtonState(ActionButtonState.Install);
+            ErrorDialog(LauncherErrorCode.LauncherDownloadFail);
         }
 
         private void ProcessClientVersionData(DownloadResult result, byte[] bytes)
@@ -775,7 +776,10 @@ namespace WWMPCLauncher
                     File.Delete(_localClientZipPath);
                 }
 
-                SetActionButtonState(ActionButtonState.Install);
+                if (_latestClientVersion != null)
+                {
+                    SetActionButtonState(ActionButtonState.Install);
+                }
             }
             catch (Exception exception)
             {
