@@ -378,7 +378,7 @@ namespace WWMPCLauncher
                 File.WriteAllBytes(Path.Combine(_setting.InstallDir, GetLauncherExeName() + ".new"), bytes);
 
                 var batchFile = Path.Combine(_setting.InstallDir, UpdaterBatchFile);
-                var txt = Utility.GetResourceText("update-launcher.bat");
+                var txt = Utility.GetResourceText(UpdaterBatchFile);
                 File.WriteAllText(batchFile, txt);
 
                 MyExtension.Update(_localLauncherVersionData, _latestLauncherVersionData);
