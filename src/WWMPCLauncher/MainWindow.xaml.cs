@@ -262,9 +262,7 @@ namespace WWMPCLauncher
             {
                 _latestLauncherVersionData = MiniJSON.MiniJsonHelper.Deserialize<LauncherVersionData>(Encoding.UTF8.GetString(bytes));
 
-                string url_str = GetLanguage_MaintitleImageUrl();
-
-                WebDownLoader.Instance.GetDataAsync(url_str, (r, data) =>
+                WebDownLoader.Instance.GetDataAsync(GetLanguage_MaintitleImageUrl(), (r, data) =>
                 {
                     if (r == DownloadResult.Success)
                     {
