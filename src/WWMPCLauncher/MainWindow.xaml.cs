@@ -86,13 +86,13 @@ namespace WWMPCLauncher
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                var main = new ErrorPopupDialogWindow
+                var popup = new ErrorPopupDialogWindow
                 {
                     ErrorCode = (int)code,
                     ErrorText = MyExtension.Localize("TEXT_SYSTEM_LAUNCHER_ERROR_NOTICE01"),
                     CustomerCenterUrl = MyExtension.Localize("TEXT_SYSTEM_LAUNCHER_CUSTOMER_SERVICE_URL")
                 };
-                main.ShowDialog();
+                popup.ShowDialog();
 
                 if (exit)
                 {
