@@ -104,7 +104,7 @@ namespace WWMPCLauncher
         private void DownloadProgress(long received, long totalBytes)
         {
             ProgressTextBox.Visibility = Visibility.Visible;
-            ProgressTextBox.Text = $"{(int)(received * 100L / totalBytes)}%";
+            ProgressTextBox.Text = $"{received * 100L / totalBytes}%";
             ActionProgressBar.Value = received * 100f / totalBytes;
         }
 
